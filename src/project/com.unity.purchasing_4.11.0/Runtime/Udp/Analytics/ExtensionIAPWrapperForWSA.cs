@@ -32,8 +32,7 @@ namespace IAPWrapper
             try
             {
                 IInitializeWithWindow iw = (IInitializeWithWindow)(object)s_StoreContext;
-                var handle = Process.GetCurrentProcess().MainWindowHandle;
-                iw.Initialize(handle);
+                iw.Initialize(Process.GetCurrentProcess().MainWindowHandle);
                 var storeProductResult = await s_StoreContext.GetStoreProductsAsync(new[] { "UnmanagedConsumable" }, storeIDs.Split(',')).AsTask().ConfigureAwait(false);
                 if (storeProductResult.ExtendedError != null)
                 {
@@ -70,8 +69,7 @@ namespace IAPWrapper
             try
             {
                 IInitializeWithWindow iw = (IInitializeWithWindow)(object)s_StoreContext;
-                var handle = Process.GetCurrentProcess().MainWindowHandle;
-                iw.Initialize(handle);
+                iw.Initialize(Process.GetCurrentProcess().MainWindowHandle);
                 var purchaseResult = await s_StoreContext.RequestPurchaseAsync(storeID).AsTask().ConfigureAwait(false);
                 if (purchaseResult.ExtendedError != null)
                 {
@@ -119,8 +117,7 @@ namespace IAPWrapper
             try
             {
                 IInitializeWithWindow iw = (IInitializeWithWindow)(object)s_StoreContext;
-                var handle = Process.GetCurrentProcess().MainWindowHandle;
-                iw.Initialize(handle);
+                iw.Initialize(Process.GetCurrentProcess().MainWindowHandle);
                 if (!Guid.TryParse(trackingId, out var trackGuid))
                 {
                     callback?.Invoke((int)MicrosoftResult.Error, "Incorrect trackingId");
